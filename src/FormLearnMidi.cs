@@ -205,7 +205,7 @@ namespace MidiOrganize
             button.Text = "Stop Listening";
             // The button text has just been set to "Stop Listening", so the message quotes that
             // label.
-            labelInstructions.Text = "Listening for " + friendlyName + " - press a button, key, or pedal on your controller. The message will be shown below and assigned automatically as soon as it's received (or click '" + button.Text + "' again to cancel without assigning anything).";
+            labelInstructions.Text = "Listening for " + friendlyName + " - press a button, key, or pedal on your controller. The message will be shown above and assigned automatically as soon as it's received (or click '" + button.Text + "' again to cancel without assigning anything).";
         }
 
         private void LearnDevice_EventReceived(object sender, MidiEventReceivedEventArgs e)
@@ -352,7 +352,7 @@ namespace MidiOrganize
             buttonLearnVolumeUp.Enabled = true;
             buttonLearnVolumeDown.Enabled = true;
             comboBoxInterface.Enabled = true;
-            labelInstructions.Text = "Click 'Learn' next to a command, then press a button, key, or pedal on your MIDI controller - it'll show up below and be assigned automatically.";
+            labelInstructions.Text = "Click 'Learn' next to a command, then press a button, key, or pedal on your MIDI controller - it'll show up above and be assigned automatically.";
         }
 
         private void buttonOK_Click(object sender, EventArgs e)
