@@ -5,6 +5,7 @@ namespace MidiOrganize {
         private System.Windows.Forms.Button buttonPlay;
         private System.Windows.Forms.Button buttonMixer;
         private System.Windows.Forms.Button buttonLearn;
+        private System.Windows.Forms.Button buttonGrooveChain;
         private System.Windows.Forms.Label labelStatus;
         private System.Windows.Forms.OpenFileDialog openFileDialogMidi;
 
@@ -20,6 +21,7 @@ namespace MidiOrganize {
             this.buttonPlay = new System.Windows.Forms.Button();
             this.buttonMixer = new System.Windows.Forms.Button();
             this.buttonLearn = new System.Windows.Forms.Button();
+            this.buttonGrooveChain = new System.Windows.Forms.Button();
             this.labelStatus = new System.Windows.Forms.Label();
             this.openFileDialogMidi = new System.Windows.Forms.OpenFileDialog();
             this.SuspendLayout();
@@ -64,6 +66,16 @@ namespace MidiOrganize {
             this.buttonLearn.UseVisualStyleBackColor = true;
             this.buttonLearn.Click += new System.EventHandler(this.buttonLearn_Click);
             // 
+            // buttonGrooveChain
+            // 
+            this.buttonGrooveChain.Location = new System.Drawing.Point(396, 12);
+            this.buttonGrooveChain.Name = "buttonGrooveChain";
+            this.buttonGrooveChain.Size = new System.Drawing.Size(100, 26);
+            this.buttonGrooveChain.TabIndex = 4;
+            this.buttonGrooveChain.Text = "Groove Chain...";
+            this.buttonGrooveChain.UseVisualStyleBackColor = true;
+            this.buttonGrooveChain.Click += new System.EventHandler(this.buttonGrooveChain_Click);
+            // 
             // labelStatus
             // 
             this.labelStatus.Location = new System.Drawing.Point(12, 48);
@@ -81,6 +93,7 @@ namespace MidiOrganize {
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(508, 74);
             this.Controls.Add(this.labelStatus);
+            this.Controls.Add(this.buttonGrooveChain);
             this.Controls.Add(this.buttonLearn);
             this.Controls.Add(this.buttonMixer);
             this.Controls.Add(this.buttonPlay);

@@ -32,6 +32,7 @@ namespace MidiOrganize {
         // Read by the player's thread in the note callback.
         private volatile int velocityScale = 127;
         private FormMixer formMixer;
+        private GrooveChainForm formGrooveChain;
         private InputDevice remoteDevice;
 
         public FormMain(string settingsFilePath) {
@@ -155,6 +156,12 @@ namespace MidiOrganize {
                 formMixer.Attach(MixerState, SendControlChange);
             }
             formMixer.Show();
+        }
+
+        private void buttonGrooveChain_Click(object sender, EventArgs e) {
+            if (formGrooveChain == null)
+                formGrooveChain = new GrooveChainForm(this) { Owner = this };
+            formGrooveChain.Show();
         }
 
         private void buttonLearn_Click(object sender, EventArgs e) {

@@ -4,6 +4,9 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Melanchall.DryWetMidi.Core;
+using Melanchall.DryWetMidi.Interaction;
+using Melanchall.DryWetMidi.Multimedia;
 
 namespace MidiOrganize
 {
@@ -766,6 +769,294 @@ namespace MidiOrganize
             // is shown as "C - D"; shorter names are shown whole.
             if (parts.Length >= 3) return string.Join(" - ", parts.Skip(2));
             return baseName;
+        }
+    }
+
+    /// <summary>
+    /// The groove chain window: a grid of tracks (channel, name, program) beside the timeline
+    /// where loops are laid out. A click on the ruler builds the chain file and plays it through
+    /// the main window's player.
+    /// </summary>
+    public partial class GrooveChainForm : Form
+    {
+        private const string NoProgram = "none";
+        /// <summary>Where the chain files are written.</summary>
+        public static readonly string TempFolder = Path.Combine(Path.GetTempPath(), "MidiOrganize");
+
+        private readonly FormMain main;
+        private readonly List<GrooveChainTrack> tracks = new List<GrooveChainTrack>();
+        private Playback chainPlayback;
+        private List<long> barStarts;
+        private bool fillingGrid;
+
+        public GrooveChainForm(FormMain mainForm)
+        {
+            InitializeComponent();
+            main = mainForm;
+            for (int ch = 1; ch <= 16; ch++) columnChannel.Items.Add(ch.ToString());
+            columnProgram.Items.Add(NoProgram);
+            for (int program = 0; program < 128; program++) columnProgram.Items.Add(GmInstrumentNames.Name(program));
+
+            timeline.FilesDropped = Timeline_FilesDropped;
+            timeline.BlockMoved = Timeline_BlockMoved;
+            timeline.BlockDoubleClicked = Timeline_BlockDoubleClicked;
+            timeline.RulerClicked = Timeline_RulerClicked;
+            timeline.DeletePressed += Timeline_DeletePressed;
+            timeline.RepeatsChanged += (s, e) => RefreshTracks();
+            timeline.SelectionChanged += (s, e) => buttonAddMatching.Enabled = SelectedItem() != null && SelectedItem().IsPlayableLoop;
+            tracks.Add(new GrooveChainTrack(1));
+            timeline.SetTracks(tracks);
+            buttonAddMatching.Enabled = false;
+            RefreshTracks();
+        }
+
+        private void GrooveChainForm_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            // Like the mixer, a user close only hides the window, so the chain is kept.
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;
+                Hide();
+            }
+        }
+
+        private GrooveChainItem SelectedItem()
+        {
+            return timeline.SelectedTrack >= 0 ? tracks[timeline.SelectedTrack].Items[timeline.SelectedIndex] : null;
+        }
+
+        /// <summary>Redraws the timeline at its new extent and the grid from the tracks.</summary>
+        private void RefreshTracks()
+        {
+            fillingGrid = true;
+            gridTracks.Rows.Clear();
+            foreach (GrooveChainTrack track in tracks)
+                gridTracks.Rows.Add(track.Number.ToString(), track.Channel.ToString(), track.Name,
+                    track.Program >= 0 ? GmInstrumentNames.Name(track.Program) : NoProgram);
+            fillingGrid = false;
+            timeline.UpdateExtent();
+        }
+
+        private void gridTracks_CurrentCellDirtyStateChanged(object sender, EventArgs e)
+        {
+            // A combo box choice is committed at once rather than when the cell is left.
+            if (gridTracks.IsCurrentCellDirty) gridTracks.CommitEdit(DataGridViewDataErrorContexts.Commit);
+        }
+
+        private void gridTracks_CellValueChanged(object sender, DataGridViewCellEventArgs e)
+        {
+            if (fillingGrid || e.RowIndex < 0) return;
+            GrooveChainTrack track = tracks[e.RowIndex];
+            string value = Convert.ToString(gridTracks.Rows[e.RowIndex].Cells[e.ColumnIndex].Value) ?? "";
+            if (e.ColumnIndex == columnChannel.Index)
+            {
+                track.Channel = int.Parse(value);
+                track.ChannelSet = true;
+            }
+            else if (e.ColumnIndex == columnName.Index)
+            {
+                track.Name = value;
+                track.NameEdited = true;
+            }
+            else if (e.ColumnIndex == columnProgram.Index)
+            {
+                track.Program = columnProgram.Items.IndexOf(value) - 1;
+                track.ProgramEdited = true;
+            }
+            // The blocks' "made for ch N" warnings follow the channel.
+            timeline.Invalidate();
+        }
+
+        private static GrooveChainItem Analyzed(string filePath)
+        {
+            GrooveChainItem item = new GrooveChainItem { FilePath = filePath };
+            GrooveChainBuilder.Analyze(item);
+            return item;
+        }
+
+        private GrooveChainTrack TrackAt(int index)
+        {
+            while (tracks.Count <= index) tracks.Add(new GrooveChainTrack(tracks.Count + 1));
+            return tracks[index];
+        }
+
+        /// <summary>
+        /// Puts a block on a track. A track whose channel is not set yet takes the block's loop
+        /// channel, and, unless they were set by hand, a name for it and the block's program.
+        /// </summary>
+        private static void InsertBlock(GrooveChainTrack track, int index, GrooveChainItem item)
+        {
+            track.Items.Insert(Math.Max(0, Math.Min(index, track.Items.Count)), item);
+            if (track.ChannelSet || item.IsRest) return;
+            if (item.LoopChannel > 0)
+            {
+                track.Channel = item.LoopChannel;
+                track.ChannelSet = true;
+            }
+            if (!track.NameEdited) track.Name = GrooveChainBuilder.SuggestTrackName(item, track.Channel);
+            if (!track.ProgramEdited) track.Program = item.Program;
+        }
+
+        private void Timeline_FilesDropped(int track, int index, List<string> files)
+        {
+            foreach (string file in files.OrderBy(f => Path.GetFileName(f), StringComparer.OrdinalIgnoreCase))
+            {
+                GrooveChainItem item = Analyzed(file);
+                if (GrooveChainBuilder.IsMultiPart(file))
+                {
+                    // One block per part: the first on the drop track, each next one a track further down.
+                    List<GrooveChainBuilder.SongPart> parts = GrooveChainBuilder.SplitSongParts(file);
+                    for (int p = 0; p < parts.Count; p++)
+                    {
+                        GrooveChainItem part = item.Clone();
+                        part.PartName = parts[p].Name;
+                        part.ChannelFilter = parts[p].Channel;
+                        part.LoopChannel = parts[p].Channel;
+                        part.Program = parts[p].Program;
+                        InsertBlock(TrackAt(track + p), index, part);
+                    }
+                }
+                else
+                    InsertBlock(tracks[track], index, item);
+                index++;
+            }
+            RefreshTracks();
+        }
+
+        private void Timeline_BlockMoved(int fromTrack, int fromIndex, int toTrack, int toIndex, bool copy)
+        {
+            GrooveChainTrack source = tracks[fromTrack];
+            GrooveChainItem item = source.Items[fromIndex];
+            if (copy)
+                item = item.Clone();
+            else
+            {
+                source.Items.RemoveAt(fromIndex);
+                // The insert index was counted with the block still in its old place.
+                if (toTrack == fromTrack && toIndex > fromIndex) toIndex--;
+                if (source.Items.Count == 0) source.ResetAfterEmptied();
+            }
+            InsertBlock(tracks[toTrack], toIndex, item);
+            timeline.SelectBlock(toTrack, tracks[toTrack].Items.IndexOf(item));
+            RefreshTracks();
+        }
+
+        private void Timeline_DeletePressed(object sender, KeyEventArgs e)
+        {
+            if (timeline.SelectedTrack < 0) return;
+            GrooveChainTrack track = tracks[timeline.SelectedTrack];
+            track.Items.RemoveAt(timeline.SelectedIndex);
+            if (track.Items.Count == 0) track.ResetAfterEmptied();
+            timeline.SelectBlock(-1, -1);
+            RefreshTracks();
+        }
+
+        private void buttonAddTrack_Click(object sender, EventArgs e)
+        {
+            TrackAt(tracks.Count);
+            RefreshTracks();
+        }
+
+        private void buttonAddRest_Click(object sender, EventArgs e)
+        {
+            if (timeline.SelectedTrack >= 0)
+            {
+                tracks[timeline.SelectedTrack].Items.Insert(timeline.SelectedIndex + 1, GrooveChainItem.MakeRest(1));
+                timeline.SelectBlock(timeline.SelectedTrack, timeline.SelectedIndex + 1);
+            }
+            else
+                tracks[0].Items.Add(GrooveChainItem.MakeRest(1));
+            RefreshTracks();
+        }
+
+        private void buttonAddMatching_Click(object sender, EventArgs e)
+        {
+            GrooveChainItem selected = SelectedItem();
+            if (selected == null || !selected.IsPlayableLoop) return;
+            foreach (Tuple<string, int> match in GrooveChainBuilder.FindMatchingParts(selected.FilePath))
+            {
+                GrooveChainItem part = Analyzed(match.Item1);
+                GrooveChainTrack track = tracks.FirstOrDefault(t => t.Channel == match.Item2);
+                if (track == null)
+                {
+                    track = TrackAt(tracks.Count);
+                    track.Channel = match.Item2;
+                    track.ChannelSet = true;
+                    track.Name = GrooveChainBuilder.SuggestTrackName(part, match.Item2);
+                }
+                InsertBlock(track, track.Items.Count, part);
+            }
+            RefreshTracks();
+        }
+
+        private void buttonClearTemp_Click(object sender, EventArgs e)
+        {
+            if (!Directory.Exists(TempFolder)) return;
+            foreach (string file in Directory.GetFiles(TempFolder))
+                if (GrooveChainBuilder.IsChainFileName(file)) File.Delete(file);
+        }
+
+        private void Timeline_BlockDoubleClicked(int track, int index)
+        {
+            GrooveChainItem item = tracks[track].Items[index];
+            if (item.IsPlayableLoop) main.PlayFile(item.FilePath, 0);
+        }
+
+        private void Timeline_RulerClicked(int bar)
+        {
+            List<string> skipped = new List<string>();
+            string chainPath = null, error = null;
+            try
+            {
+                Directory.CreateDirectory(TempFolder);
+                chainPath = GrooveChainBuilder.NextChainFilePath(TempFolder, DateTime.Now);
+                GrooveChainBuilder.Build(tracks, chainPath, skipped);
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+            }
+            if (skipped.Count > 0 || error != null)
+                MessageBox.Show(this, string.Join("\n", skipped.Concat(error != null ? new[] { error } : new string[0])), "Groove Chain");
+            if (error != null) return;
+            labelChainFile.Text = chainPath;
+            barStarts = BarStarts(MidiFile.Read(chainPath));
+            main.PlayFile(chainPath, barStarts[Math.Min(bar, barStarts.Count - 1)]);
+            chainPlayback = main.Playback;
+            timerPlayhead.Start();
+        }
+
+        /// <summary>The tick at which each bar of a chain file begins, by its time signatures.</summary>
+        private static List<long> BarStarts(MidiFile chain)
+        {
+            int ticksPerQuarter = ((TicksPerQuarterNoteTimeDivision)chain.TimeDivision).TicksPerQuarterNote;
+            TempoMap tempoMap = chain.GetTempoMap();
+            long end = chain.GetTimedEvents().Max(e => e.Time);
+            List<long> starts = new List<long>();
+            for (long tick = 0; tick <= end; )
+            {
+                starts.Add(tick);
+                TimeSignature signature = tempoMap.GetTimeSignatureAtTime(new MidiTimeSpan(tick));
+                tick += ticksPerQuarter * 4L * signature.Numerator / signature.Denominator;
+            }
+            return starts;
+        }
+
+        private void timerPlayhead_Tick(object sender, EventArgs e)
+        {
+            // Once the chain has stopped, or something else plays, the playhead goes.
+            if (chainPlayback == null || main.Playback != chainPlayback)
+            {
+                chainPlayback = null;
+                timerPlayhead.Stop();
+                timeline.PlayheadBar = -1;
+                return;
+            }
+            long tick = chainPlayback.GetCurrentTime<MidiTimeSpan>().TimeSpan;
+            int bar = Math.Max(0, barStarts.FindLastIndex(start => start <= tick));
+            double fraction = bar + 1 < barStarts.Count ? (double)(tick - barStarts[bar]) / (barStarts[bar + 1] - barStarts[bar]) : 0;
+            timeline.PlayheadBar = bar + fraction;
+            timeline.FollowPlayhead();
         }
     }
 }
