@@ -24,7 +24,9 @@ namespace MidiOrganize {
         public void Attach(MidiMixerState mixerState, Action<int, int, int> sendControlChange) {
             state = mixerState;
             SendControlChange = sendControlChange;
-            BuildStrips();
+            // The strips and the timer are built once; a later Attach only swaps the callback.
+            if (strips.Count == 0)
+                BuildStrips();
         }
 
         private void BuildStrips() {

@@ -110,6 +110,10 @@ namespace MidiOrganize.Tests
                 TestMidi.Find<Button>(mixer, "buttonAllNotesOff").PerformClick();
                 Assert.Contains("ControlChange ch 16 120 0", Lines());
                 Assert.Contains("ControlChange ch 16 123 0", Lines());
+
+                // A second Attach keeps the 16 strips.
+                mixer.Attach(main.MixerState, (ch, cc, v) => { });
+                Assert.Equal(16, mixer.Controls.Find("flowLayoutStrips", true)[0].Controls.OfType<MixerStrip>().Count());
             }
         }
 
