@@ -181,9 +181,9 @@ namespace MidiOrganize
             catch (Exception ex)
             {
                 MessageBox.Show("Could not open '" + deviceName + "':\n" + ex.Message);
-                // If GetByName succeeded but StartEventsListening threw, this reference is dropped
-                // without Dispose, and activeLearnTarget stays null so the UI remains idle.
-                learnDevice = null;
+                // If GetByName succeeded but StartEventsListening threw, StopListening detaches and
+                // disposes the device; activeLearnTarget stays null so the UI remains idle.
+                StopListening();
                 return;
             }
 

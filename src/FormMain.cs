@@ -133,8 +133,10 @@ namespace MidiOrganize {
                 return;
             playback.Dispose();
             playback = null;
-            for (int ch = 0 ; ch < MidiMixerState.Channels ; ch++)
+            for (int ch = 0 ; ch < MidiMixerState.Channels ; ch++) {
+                SendControlChange(ch, MidiMixerState.CcAllSoundOff, 0);
                 SendControlChange(ch, MidiMixerState.CcAllNotesOff, 0);
+            }
             buttonPlay.Text = "Play";
         }
 

@@ -111,6 +111,8 @@ namespace MidiOrganize {
         }
 
         private void SilenceChannel(int ch) {
+            // All Sound Off first, as in buttonAllNotesOff_Click, so sustained notes stop too.
+            SendControlChange?.Invoke(ch, ControllerAllSoundOff, 0);
             SendControlChange?.Invoke(ch, ControllerAllNotesOff, 0);
         }
 

@@ -21,7 +21,7 @@ namespace MidiOrganize
         public bool IsValid;
         public int Bars;
         public int LoopChannel;   // 1-based, 0 = all channels
-        public int ChannelFilter; // 0-based
+        public int ChannelFilter; // 1-16; 0 keeps every channel
         /// <summary>How many times this block plays in a row, back to
         /// back, as set by dragging its right edge in the chain view.</summary>
         public int Repeats = 1;

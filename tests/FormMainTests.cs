@@ -92,7 +92,7 @@ namespace MidiOrganize.Tests
                 {
                     "ControlChange ch 1 7 50", "ControlChange ch 1 10 64", "ControlChange ch 1 91 40", "ControlChange ch 1 93 0",
                     "ControlChange ch 1 7 50", "NoteOn ch 1 62 100", "NoteOn ch 10 36 100", "NoteOff ch 1 62 0", "NoteOff ch 10 36 0",
-                }.Concat(Enumerable.Range(1, 16).Select(ch => "ControlChange ch " + ch + " 123 0")), Lines());
+                }.Concat(Enumerable.Range(1, 16).SelectMany(ch => new[] { "ControlChange ch " + ch + " 120 0", "ControlChange ch " + ch + " 123 0" })), Lines());
                 Assert.Equal("Play", TestMidi.Find<Button>(main, "buttonPlay").Text);
                 Assert.Equal("Acoustic Grand Piano", GmInstrumentNames.Describe(0, main.MixerState.Program[0], main.MixerState.ChannelUsed[0]));
             }
