@@ -99,15 +99,15 @@ namespace MidiOrganize
             // Knob defaults are 40 for reverb, 0 for chorus and 64 for pan, which is centre. A
             // knob reset by double-click returns to these values. Only the pan knob is bipolar.
             labelReverb = MakeKnobLabel(62);
-            knobReverb = MakeKnob(76, 40, false);
+            knobReverb = MakeKnob(76, MidiMixerState.DefaultReverb, false);
             knobReverb.UserChanged += new EventHandler(KnobReverb_UserChanged);
 
             labelChorus = MakeKnobLabel(110);
-            knobChorus = MakeKnob(124, 0, false);
+            knobChorus = MakeKnob(124, MidiMixerState.DefaultChorus, false);
             knobChorus.UserChanged += new EventHandler(KnobChorus_UserChanged);
 
             labelPan = MakeKnobLabel(158);
-            knobPan = MakeKnob(172, 64, true);
+            knobPan = MakeKnob(172, MidiMixerState.DefaultPan, true);
             knobPan.UserChanged += new EventHandler(KnobPan_UserChanged);
 
             buttonMute = MakeToggle("M", 5, 210);
@@ -221,7 +221,7 @@ namespace MidiOrganize
             state.Volume[channel] = trackBarVolume.Value;
             state.VolumeOverride[channel] = true;
             if (SendControlChange != null)
-                SendControlChange(channel, 7, state.EffectiveVolume(channel));
+                SendControlChange(channel, MidiMixerState.CcVolume, state.EffectiveVolume(channel));
             // A false argument leaves the fader alone, because it already shows the value just
             // stored.
             RefreshFromState(false);
@@ -231,7 +231,7 @@ namespace MidiOrganize
         {
             state.Reverb[channel] = knobReverb.Value;
             state.ReverbOverride[channel] = true;
-            if (SendControlChange != null) SendControlChange(channel, 91, knobReverb.Value);
+            if (SendControlChange != null) SendControlChange(channel, MidiMixerState.CcReverb, knobReverb.Value);
             RefreshFromState(false);
         }
 
@@ -239,7 +239,7 @@ namespace MidiOrganize
         {
             state.Chorus[channel] = knobChorus.Value;
             state.ChorusOverride[channel] = true;
-            if (SendControlChange != null) SendControlChange(channel, 93, knobChorus.Value);
+            if (SendControlChange != null) SendControlChange(channel, MidiMixerState.CcChorus, knobChorus.Value);
             RefreshFromState(false);
         }
 
@@ -247,7 +247,7 @@ namespace MidiOrganize
         {
             state.Pan[channel] = knobPan.Value;
             state.PanOverride[channel] = true;
-            if (SendControlChange != null) SendControlChange(channel, 10, knobPan.Value);
+            if (SendControlChange != null) SendControlChange(channel, MidiMixerState.CcPan, knobPan.Value);
             RefreshFromState(false);
         }
 
@@ -283,10 +283,10 @@ namespace MidiOrganize
             if (SendControlChange == null) return;
             // The four controllers go out in the fixed order 7, 10, 91, 93. Volume uses
             // EffectiveVolume, and the others use the stored value as it stands.
-            SendControlChange(channel, 7, state.EffectiveVolume(channel));
-            SendControlChange(channel, 10, state.Pan[channel]);
-            SendControlChange(channel, 91, state.Reverb[channel]);
-            SendControlChange(channel, 93, state.Chorus[channel]);
+            SendControlChange(channel, MidiMixerState.CcVolume, state.EffectiveVolume(channel));
+            SendControlChange(channel, MidiMixerState.CcPan, state.Pan[channel]);
+            SendControlChange(channel, MidiMixerState.CcReverb, state.Reverb[channel]);
+            SendControlChange(channel, MidiMixerState.CcChorus, state.Chorus[channel]);
         }
 
         // Redraws the strip from the shared state. 'force' pushes the volume
