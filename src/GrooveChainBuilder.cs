@@ -30,7 +30,7 @@ namespace MidiOrganize
                 item.Bpm = info.Bpm;
                 item.LoopChannel = DetectLoopChannel(item.FilePath, midiFile);
                 var pc = midiFile.GetTrackChunks().SelectMany(c => c.Events).OfType<ProgramChangeEvent>().FirstOrDefault();
-                item.Program = pc != null ? (int)pc.ProgramNumber : -1;
+                item.Program = pc != null ? pc.ProgramNumber : -1;
             }
             catch (Exception ex)
             {
@@ -128,7 +128,7 @@ namespace MidiOrganize
             // a zero result.
             if (barTicks <= 0) barTicks = buildTicks * 4;
 
-            var global = new List<Tuple<long, long, MidiEvent>> { Tuple.Create(0L, (long)0, (MidiEvent)new SequenceTrackNameEvent("MidiOrganize Groove Chain")) };
+            var global = new List<Tuple<long, long, MidiEvent>> { Tuple.Create(0L, 0L, (MidiEvent)new SequenceTrackNameEvent("MidiOrganize Groove Chain")) };
             long seq = 1;
             global.Add(Tuple.Create(0L, seq++, (MidiEvent)new SetTempoEvent(microsecondsPerQuarter)));
 
@@ -206,7 +206,7 @@ namespace MidiOrganize
                             if (channelFilter > 0)
                             {
                                 var ce = ev as ChannelEvent;
-                                if (ce == null || (int)ce.Channel != channelFilter - 1) continue;
+                                if (ce == null || ce.Channel != channelFilter - 1) continue;
                             }
                             // Patches from the source are dropped in favour of the one chosen for the track.
                             if ((drums || setsProgram) && ev is ProgramChangeEvent) continue;
@@ -273,9 +273,9 @@ namespace MidiOrganize
         /// The channels a song's notes play on, one part per channel with its track's name and the
         /// first program change on that channel. Empty when it cannot be read.
         /// </summary>
-        public static System.Collections.Generic.List<SongPart> SplitSongParts(string filePath)
+        public static List<SongPart> SplitSongParts(string filePath)
         {
-            var parts = new System.Collections.Generic.List<SongPart>();
+            var parts = new List<SongPart>();
             try
             {
                 MidiFile midiFile = MidiFile.Read(filePath, readingSettings);
@@ -284,15 +284,15 @@ namespace MidiOrganize
                     string name = chunk.Events.OfType<SequenceTrackNameEvent>().Select(e => e.Text).FirstOrDefault() ?? "";
                     foreach (var on in chunk.Events.OfType<NoteOnEvent>())
                     {
-                        int ch = (int)on.Channel + 1;
+                        int ch = on.Channel + 1;
                         // Note-ons with velocity 0 are note-offs and do not make a part. The first
                         // track to sound a channel names it; later tracks on the same channel are
                         // ignored.
-                        if ((byte)on.Velocity == 0 || parts.Any(x => x.Channel == ch)) continue;
+                        if (on.Velocity == 0 || parts.Any(x => x.Channel == ch)) continue;
                         // The program change is looked for only in the same track chunk as the
                         // note.
-                        var pc = chunk.Events.OfType<ProgramChangeEvent>().FirstOrDefault(e => (int)e.Channel == (int)on.Channel);
-                        parts.Add(new SongPart { Channel = ch, Name = name.Trim(), Program = pc != null ? (int)pc.ProgramNumber : -1 });
+                        var pc = chunk.Events.OfType<ProgramChangeEvent>().FirstOrDefault(e => e.Channel == on.Channel);
+                        parts.Add(new SongPart { Channel = ch, Name = name.Trim(), Program = pc != null ? pc.ProgramNumber : -1 });
                     }
                 }
             }
@@ -420,7 +420,7 @@ namespace MidiOrganize
             if (fromFolder.HasValue) return fromFolder.Value;
             var counts = new int[16];
             foreach (var on in midiFile.GetTrackChunks().SelectMany(c => c.Events).OfType<NoteOnEvent>())
-                if ((byte)on.Velocity > 0) counts[(int)on.Channel]++;
+                if (on.Velocity > 0) counts[on.Channel]++;
             int best = -1;
             for (int i = 0; i < 16; i++)
                 if (counts[i] > 0 && (best < 0 || counts[i] > counts[best])) best = i;
@@ -473,7 +473,7 @@ namespace MidiOrganize
             {
                 var note = te.Event as NoteOnEvent;
                 if (note == null) continue;
-                if ((byte)note.Velocity == 0) continue;
+                if (note.Velocity == 0) continue;
                 // Only note starts are used, so the length covers the bar in which the last note
                 // begins, even if it holds on past that bar.
                 if (te.Time > lastNoteEnd) lastNoteEnd = te.Time;

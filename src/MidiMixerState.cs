@@ -165,9 +165,9 @@ namespace MidiOrganize
             ControlChangeEvent cc = midiEvent as ControlChangeEvent;
             if (cc != null)
             {
-                int ch = (byte)cc.Channel;
-                int ctrl = (byte)cc.ControlNumber;
-                int val = (byte)cc.ControlValue;
+                int ch = cc.Channel;
+                int ctrl = cc.ControlNumber;
+                int val = cc.ControlValue;
                 if (ctrl == CcVolume)
                 {
                     // The file's value is recorded even while an override holds, so ReleaseChannel
@@ -207,14 +207,14 @@ namespace MidiOrganize
             if (pc != null)
             {
                 // The program is only recorded. The event itself is sent unchanged.
-                Program[(byte)pc.Channel] = (byte)pc.ProgramNumber;
+                Program[pc.Channel] = pc.ProgramNumber;
             }
             return midiEvent;
         }
 
         public NotePlaybackData ProcessNote(NotePlaybackData rawNoteData, int velocityScale127)
         {
-            int ch = (byte)rawNoteData.Channel;
+            int ch = rawNoteData.Channel;
             // Set before the audibility check, so a muted channel that has notes still counts as
             // used.
             ChannelUsed[ch] = true;
@@ -222,7 +222,7 @@ namespace MidiOrganize
             if (!IsAudible(ch))
                 return null;
 
-            int note = (byte)rawNoteData.NoteNumber;
+            int note = rawNoteData.NoteNumber;
             // General MIDI channel 10 (index 9) selects drum sounds by note number, so a key shift
             // would change which drum plays. It is left untransposed.
             if (ch != DrumChannelIndex)
@@ -234,7 +234,7 @@ namespace MidiOrganize
             // The lower bound of 1 keeps a scaled note from becoming velocity 0, which MIDI treats
             // as note-off. Example: velocity 100 at scale 64 gives about 50.4, so 50. Scale 0
             // gives 1.
-            int vel = (int)Math.Round((byte)rawNoteData.Velocity * (velocityScale127 / 127.0));
+            int vel = (int)Math.Round(rawNoteData.Velocity * (velocityScale127 / 127.0));
             vel = Clamp(vel, 1, DefaultMasterLevel);
             LastNoteVelocity[ch] = vel;
             LastNoteTick[ch] = Environment.TickCount;
