@@ -116,8 +116,7 @@ namespace MidiOrganize
             if (usableTracks.Count == 0) throw new InvalidOperationException("None of the files in the chain could be used.");
 
             // Every part is scaled to the chain's resolution, the highest of all its files.
-            var build = usableTracks.SelectMany(t => t.Item2).Where(p => p.Item2 != null).ToList();
-            int buildTicks = build.Max(p => p.Item3.TicksPerQuarter);
+            int buildTicks = usableTracks.SelectMany(t => t.Item2).Where(p => p.Item2 != null).Max(p => p.Item3.TicksPerQuarter);
             // The tempo comes only from the first usable part of the first usable track; every
             // other part plays at this tempo, whatever its own.
             var tempoSource = usableTracks[0].Item2.First(p => p.Item2 != null);
@@ -215,11 +214,11 @@ namespace MidiOrganize
                             // exactly on the boundary instead of spilling into the next part.
                             // Example: 96 ticks per quarter scaled to 480 gives toBuild 5, so time
                             // 100 becomes 500.
-                            long barStart = repStart + (long)Math.Round(te.Time * toBuild);
-                            if (barStart > repEnd) barStart = repEnd;
+                            long eventTime = repStart + (long)Math.Round(te.Time * toBuild);
+                            if (eventTime > repEnd) eventTime = repEnd;
                             var clone = ev.Clone();
-                            { var cc = clone as ChannelEvent; if (cc != null) cc.Channel = fourBit; }
-                            events.Add(Tuple.Create(barStart, seq++, (MidiEvent)clone));
+                            { var channelEvent = clone as ChannelEvent; if (channelEvent != null) channelEvent.Channel = fourBit; }
+                            events.Add(Tuple.Create(eventTime, seq++, (MidiEvent)clone));
                         }
                         cursor = repEnd;
                     }
@@ -435,7 +434,7 @@ namespace MidiOrganize
         {
             public long LengthTicks;
             public int Bars;
-            public int TicksPerQuarter = 480;
+            public int TicksPerQuarter = DefaultTicksPerQuarter;
             public int Numerator = 4;
             public int Denominator = 4;
             public long MicrosecondsPerQuarter = 500000;
@@ -468,7 +467,7 @@ namespace MidiOrganize
             }
             catch { }
 
-            long lastNoteEnd = -1;
+            long lastNoteStart = -1;
             foreach (var te in midiFile.GetTimedEvents())
             {
                 var note = te.Event as NoteOnEvent;
@@ -476,16 +475,16 @@ namespace MidiOrganize
                 if (note.Velocity == 0) continue;
                 // Only note starts are used, so the length covers the bar in which the last note
                 // begins, even if it holds on past that bar.
-                if (te.Time > lastNoteEnd) lastNoteEnd = te.Time;
+                if (te.Time > lastNoteStart) lastNoteStart = te.Time;
             }
 
-            if (lastNoteEnd < 0) return info;
+            if (lastNoteStart < 0) return info;
 
             long barTicks = info.TicksPerQuarter * 4L * info.Numerator / info.Denominator;
             if (barTicks <= 0) barTicks = info.TicksPerQuarter * 4L;
             // Rounds up to whole bars. Example: the last note at tick 1920 with 1920-tick bars
             // gives 2 bars, since a note on the boundary begins a new bar.
-            info.Bars = (int)(lastNoteEnd / barTicks + 1);
+            info.Bars = (int)(lastNoteStart / barTicks + 1);
             info.LengthTicks = info.Bars * barTicks;
             return info;
         }
