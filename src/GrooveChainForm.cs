@@ -365,13 +365,13 @@ namespace MidiOrganize
                 return;
             }
 
-            int t2, i2;
-            BlockAt(e.Location, out t2, out i2);
-            SelectBlock(t2, i2);
-            if (t2 >= 0)
+            int blockTrack, blockIndex;
+            BlockAt(e.Location, out blockTrack, out blockIndex);
+            SelectBlock(blockTrack, blockIndex);
+            if (blockTrack >= 0)
             {
                 pendingMove = true; moveStart = e.Location;
-                moveTrack = t2; moveIndex = i2;
+                moveTrack = blockTrack; moveIndex = blockIndex;
                 Capture = true;
             }
         }
@@ -442,20 +442,20 @@ namespace MidiOrganize
             }
             else
             {
-                int a, b;
-                EdgeAt(e.Location, out a, out b);
-                Cursor = a >= 0 ? Cursors.SizeWE : e.Y < RulerHeight ? Cursors.Hand : Cursors.Default;
+                int edgeTrack, edgeIndex;
+                EdgeAt(e.Location, out edgeTrack, out edgeIndex);
+                Cursor = edgeTrack >= 0 ? Cursors.SizeWE : e.Y < RulerHeight ? Cursors.Hand : Cursors.Default;
 
                 string tip = "";
                 if (e.Y < RulerHeight)
                     tip = "Click to play the chain from bar " + (Math.Max(0, (e.X - LeftPad) / PixelsPerBar) + 1);
                 else
                 {
-                    int x, y;
-                    BlockAt(e.Location, out x, out y);
-                    if (x >= 0)
+                    int track, index;
+                    BlockAt(e.Location, out track, out index);
+                    if (track >= 0)
                     {
-                        GrooveChainItem item = tracks[x].Items[y];
+                        GrooveChainItem item = tracks[track].Items[index];
                         if (item.IsRest)
                             tip = "Rest - " + item.Bars + " bar" + (item.Bars == 1 ? "" : "s") +
                                 " of silence.\nDrag the right edge to change its length.";
